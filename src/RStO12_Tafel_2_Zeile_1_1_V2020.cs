@@ -41,13 +41,6 @@ namespace Subassembly
                 if (dllDate < templateDate)
                     ifNeedCompiling = true;
             }
-            else
-            {
-                // Neither the proxy library nor the template exists, so nothing can be built or
-                // loaded; every method field stays null and the instance methods will fail when
-                // called.
-                return;
-            }
             
 
             if (ifNeedCompiling)

@@ -75,5 +75,13 @@ namespace Subassembly.Tests
             File.WriteAllText(Template, "public class %SubassemblyClassName_Proxy% {");
             Assert.Contains("Failed to compile assembly from source!", Run(1));
         }
+
+        [Fact]
+        public void BuiltProxyIsLoadedWhenTemplateIsMissing()
+        {
+            Run();
+            File.Delete(Template);
+            AssertAllFourReached(Run());
+        }
     }
 }
