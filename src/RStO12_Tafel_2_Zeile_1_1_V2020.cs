@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.CodeDom.Compiler;
 
@@ -70,13 +71,13 @@ namespace Subassembly
 
         private static void InitializeMethods(string dllFile)
         {
-            // Any load, lookup or construction failure is swallowed, so problems surface later as
-            // exceptions from the forwarding methods rather than here.
+            // Any load, lookup or construction failure is rethrown, so it escapes the static
+            // constructor as a compile failure does.
             try
             {
                 Assembly customAssembly = Assembly.LoadFrom(dllFile);
                 // Passing true makes GetType throw when the type is absent, which the catch below
-                // swallows, leaving the proxy and method fields null.
+                // reports.
                 Type customType = customAssembly.GetType("Autodesk.SubassemblyComposer.CivilRuntime.RStO12_Tafel_2_Zeile_1_1_V2020", true);
                 _DrawMethod = customType.GetMethod("Draw");
                 _GetLogicalNamesMethod = customType.GetMethod("GetLogicalNames");
@@ -85,9 +86,9 @@ namespace Subassembly
 
                 _subassemblyProxy = Activator.CreateInstance(customType);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                throw new ApplicationException("Failed to load proxy assembly!", ex);
             }
         }
 
@@ -104,7 +105,8 @@ namespace Subassembly
                 {
                     // Throwing here escapes the static constructor, so the type fails to
                     // initialize and every later use of it throws.
-                    throw new ApplicationException("Failed to compile assembly from source!" + results.Errors.ToString());
+                    throw new ApplicationException("Failed to compile assembly from source!" + Environment.NewLine
+                        + string.Join(Environment.NewLine, results.Errors.Cast<CompilerError>()));
                 }
             }
         }
