@@ -47,10 +47,10 @@ namespace Subassembly
             if (ifNeedCompiling)
             {
                 // Create source codes
-                string proxGeneModle = File.ReadAllText(proxyTemplateFile);
+                string proxyTemplate = File.ReadAllText(proxyTemplateFile);
                 // The placeholders must match the template's tokens exactly; a token left
                 // unreplaced stays in the source and is compiled as written.
-                string sourceCodes = proxGeneModle.Replace("%SubassemblyClassName_Proxy%", "RStO12_Tafel_2_Zeile_1_1_V2020");
+                string sourceCodes = proxyTemplate.Replace("%SubassemblyClassName_Proxy%", "RStO12_Tafel_2_Zeile_1_1_V2020");
                 sourceCodes = sourceCodes.Replace("%XamlFileName_Proxy%", "00e8bcdb331e4ed1a15c27120e31c80e");
                 sourceCodes = sourceCodes.Replace("%Version_Proxy%", "13.0.613.0");
 
